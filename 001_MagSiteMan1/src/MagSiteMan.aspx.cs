@@ -64,7 +64,7 @@ namespace MagSiteMan1 {
 				string dir = MagSiteManLib.FileLayout.GetPublicDirectoryForMain(dirInfo.MagSiteManDataRoot, siteID);
 				XmlDocument xmldoc = new XmlDocument();
 				xmldoc.Load(Path.Combine(dir, "version.xml"));
-				return xmldoc.GetElementsByTagName("version", "http://www.sellavio.co.jp/xmlns/MagSiteMan/version")[0].InnerText;
+				return xmldoc.GetElementsByTagName("version", "http://www.magsiteman.example/xmlns/MagSiteMan/version")[0].InnerText;
 			} catch (System.Exception) {
 			}
 			return "???";

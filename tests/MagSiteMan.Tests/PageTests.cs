@@ -195,7 +195,7 @@ namespace MagSiteMan.Tests
 		{
 			string html = host.Post("MagSiteMan.aspx" , "TextBoxNewDirMasterID" , "admin" , "TextBoxNewDirAlias" , "shop" , "DropDownListVersionListForNewDir" , "100" , "CheckBoxNewDir" , "on" , "ButtonNewDir" , "新規作成");
 			Assert.Contains("新規作成を行いました" , Host.Message(html));
-			Assert.Contains("Dir:  MagSiteVersion=??? ID=magSite0001 WebSite=1 Alias=shop" , Host.Options(html , "ListBoxList"));
+			Assert.Contains("Dir:  MagSiteVersion=100 ID=magSite0001 WebSite=1 Alias=shop" , Host.Options(html , "ListBoxList"));
 			Assert.Contains("MagSite Version 1.00" , File.ReadAllText(path("public" , "magSite0001" , "main" , "default.htm")));
 			Assert.Contains("admin" , File.ReadAllText(path("private" , "magSite0001" , "auth" , "master.xml")));
 			Assert.Contains("name=\"shop\"" , File.ReadAllText(Path.Combine(host.App , "MetaBase.xml")));
@@ -206,7 +206,7 @@ namespace MagSiteMan.Tests
 		{
 			string html = host.Post("MagSiteMan.aspx" , "TextBoxNewSiteMasterID" , "admin" , "TextBoxHostHeader" , "shop.example" , "TextBoxPortNumber" , "8081" , "DropDownListVersionListForNewSite" , "101" , "CheckBoxNewSite" , "on" , "ButtonNewSite" , "新規作成");
 			Assert.Contains("仮想サイトの新規作成を行いました" , Host.Message(html));
-			Assert.Contains("Site: MagSiteVersion=??? ID=magSite0002 HostHeader=shop.example PortNumber=8081 SiteNumber=2" , Host.Options(html , "ListBoxList"));
+			Assert.Contains("Site: MagSiteVersion=101 ID=magSite0002 HostHeader=shop.example PortNumber=8081 SiteNumber=2" , Host.Options(html , "ListBoxList"));
 			Assert.Contains("MagSite1サイト[shop.example:8081]" , Host.Options(html , "DropDownListWebSites"));
 			Assert.Contains("MagSite Version 1.01" , File.ReadAllText(path("public" , "magSite0002" , "main" , "default.htm")));
 		}
@@ -216,6 +216,7 @@ namespace MagSiteMan.Tests
 		{
 			string html = host.Post("MagSiteMan.aspx" , "ListBoxVersionList" , "101" , "DropDownListVersionUpTarget" , "magSite0001" , "CheckBoxVersionUp" , "on" , "ButtonVersionUpOne" , "このサイトをバージョンアップ");
 			Assert.Contains("バージョンアップが行われました" , Host.Message(html));
+			Assert.Contains("Dir:  MagSiteVersion=101 ID=magSite0001 WebSite=1 Alias=shop" , Host.Options(html , "ListBoxList"));
 			Assert.Contains("MagSite Version 1.01" , File.ReadAllText(path("public" , "magSite0001" , "main" , "default.htm")));
 		}
 
@@ -224,6 +225,7 @@ namespace MagSiteMan.Tests
 		{
 			string html = host.Post("MagSiteMan.aspx" , "ListBoxVersionList" , "100" , "CheckBoxVersionUpAll" , "on" , "ButtonVersionUpAll" , "全サイトをバージョンアップ");
 			Assert.Contains("全サイトのバージョンアップが行われました" , Host.Message(html));
+			Assert.All(Host.Options(html , "ListBoxList") , site => Assert.Contains("MagSiteVersion=100 " , site));
 			foreach(string site in new[] { "magSite0001" , "magSite0002" })
 				Assert.Contains("MagSite Version 1.00" , File.ReadAllText(path("public" , site , "main" , "default.htm")));
 		}
