@@ -40,13 +40,13 @@ namespace MagSiteMan.Tests
 			start.UseShellExecute = false;
 			start.EnvironmentVariables["IIS_METABASE"] = Path.Combine(App , "MetaBase.xml");
 			server = Process.Start(start);
-			for(int tries = 0 ; ; tries++) {
+			for(int tries = 0 ; tries < 120 ; tries++) {
 				try {
-					if(client.GetAsync(BaseUrl + "MagSiteMan.aspx").Result.StatusCode == HttpStatusCode.OK)
-						break;
-				} catch(AggregateException) when(tries < 120) {
+					client.GetAsync(BaseUrl + "MagSiteMan.aspx").Result.EnsureSuccessStatusCode();
+					break;
+				} catch(Exception) {
+					Thread.Sleep(500);
 				}
-				Thread.Sleep(500);
 			}
 		}
 
