@@ -13,7 +13,12 @@ namespace MagSiteMan.Tests
 	/// </summary>
 	public abstract class InTempFolder : IDisposable
 	{
-		protected readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath() , Guid.NewGuid().ToString())).FullName;
+		protected readonly string dir = NewFolder();
+
+		public static string NewFolder()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath() , Guid.NewGuid().ToString())).FullName;
+		}
 
 		public virtual void Dispose()
 		{

@@ -21,8 +21,8 @@ namespace MagSiteMan.Tests
 	public class Host : IDisposable
 	{
 		public const string BaseUrl = "http://127.0.0.1:8080/";
-		public readonly string App = Directory.CreateDirectory(Path.Combine(Path.GetTempPath() , Guid.NewGuid().ToString())).FullName;
-		public readonly string Data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath() , Guid.NewGuid().ToString())).FullName;
+		public readonly string App = InTempFolder.NewFolder();
+		public readonly string Data = InTempFolder.NewFolder();
 		private readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 		private readonly Process server;
 
