@@ -130,8 +130,9 @@ namespace MagSiteMan1
             }
             localhost.MagSiteDist magSiteDist = getDistributionService();
             string destHostZipUrl = magSiteDist.GetArchiveUrl( version );
-            System.Net.WebClient webClient = new System.Net.WebClient();
-            webClient.DownloadFile( destHostZipUrl, destZipPath );
+            using ( System.Net.WebClient webClient = new System.Net.WebClient() ) {
+                webClient.DownloadFile( destHostZipUrl, destZipPath );
+            }
             MagSiteManLib.Util.CreateMasterImage( deployInfo.MagSiteManDataRoot, version, destZipPath, System.DateTime.Now );
             setNormalMessage( "ダウンロードとマスターイメージの展開が終了しました。 (" + version + ")" );
 

@@ -109,18 +109,21 @@ namespace MagSiteMan1 {
 		}
 
 		private void createWebSiteList() {
-			DirectoryEntry entry = new DirectoryEntry("IIS://localhost/W3SVC");
-			DropDownListWebSites.Items.Clear();
+			using (DirectoryEntry entry = new DirectoryEntry("IIS://localhost/W3SVC")) {
+				DropDownListWebSites.Items.Clear();
 
-		    foreach (DirectoryEntry site in entry.Children) {
-                if (site.SchemaClassName == "IIsWebServer") {
-					//Populate the dropdown list with an Item containing the ServerComment
-					//property and a Value containing the Name property 
-				    string serverComment = site.Properties["ServerComment"][0].ToString();
-					DropDownListWebSites.Items.Add(new ListItem(serverComment, site.Name));
-			    }
-		      }
-		  }
+				foreach (DirectoryEntry site in entry.Children) {
+					using (site) {
+						if (site.SchemaClassName == "IIsWebServer") {
+							//Populate the dropdown list with an Item containing the ServerComment
+							//property and a Value containing the Name property 
+							string serverComment = site.Properties["ServerComment"][0].ToString();
+							DropDownListWebSites.Items.Add(new ListItem(serverComment, site.Name));
+						}
+					}
+				}
+			}
+		}
 
 		private void reloadNewID (SiteList siteList) {
 			TextBoxMagSiteIDForNewDir.Text = siteList.GetNewSiteID();
@@ -319,13 +322,13 @@ namespace MagSiteMan1 {
 			physicalPathForMain = FileLayout.GetPublicDirectoryForMain(dirInfo.MagSiteManDataRoot, newMagSiteID);
 			physicalPathForExt = FileLayout.GetPublicDirectoryForExternal(dirInfo.MagSiteManDataRoot, newMagSiteID);
 
-			newCommon(dirInfo, physicalPathForMain, physicalPathForExt, newMagSiteID, DropDownListVersionListForNewDir.SelectedItem.Value, TextBoxNewDirMasterID.Text.Trim());
-
 			Boolean result = IIS.CreateDir(@"localhost", DropDownListWebSites.SelectedItem.Value, TextBoxNewDirAlias.Text.Trim(), physicalPathForMain, physicalPathForExt);
 			if (!result) {
 				setWarnMessage("指定された仮想ディレクトリのalias名は既に使用されています。新規作成は行われませんでした。");
 				return;
 			}
+
+			newCommon(dirInfo, physicalPathForMain, physicalPathForExt, newMagSiteID, DropDownListVersionListForNewDir.SelectedItem.Value, TextBoxNewDirMasterID.Text.Trim());
 			siteList.AddVirtualDirectory(newMagSiteID, DropDownListWebSites.SelectedItem.Value, TextBoxNewDirAlias.Text.Trim());
 
 			siteList.Update();

@@ -82,7 +82,7 @@ namespace MagSiteManLib
 				//XmlDocumentを作成する
 				XmlDocument myXmlDocument = new XmlDocument();
 				myXmlDocument.XmlResolver = null;
-				using(Stream fileReader = new FileStream(fullpath ,FileMode.Open))
+				using(Stream fileReader = new FileStream(fullpath ,FileMode.Open ,FileAccess.Read))
 				{
 					//Xmlファイルを読み込む
 					myXmlDocument.Load(fileReader);

@@ -31,7 +31,7 @@ namespace MagSiteManLib
 				XmlDocument myXmlDocument = new XmlDocument();
 				// A null resolver stops the loader from fetching external DTDs or entities.
 				myXmlDocument.XmlResolver = null;
-				using(Stream fileReader = new FileStream(fullpath ,FileMode.Open))
+				using(Stream fileReader = new FileStream(fullpath ,FileMode.Open ,FileAccess.Read))
 				{
 					//Xmlファイルを読み込む
 					myXmlDocument.Load(fileReader);

@@ -47,6 +47,10 @@ namespace MagSiteMan.Tests
 			string bak = File.ReadAllText(Path.Combine(dir , "SiteList.bak"));
 			Assert.Contains("magSite0001" , bak);
 			Assert.DoesNotContain("magSite0002" , bak);
+
+			// Another request reading the list at the same time does not keep it from being read.
+			using(new FileStream(Path.Combine(dir , "SiteList.xml") , FileMode.Open , FileAccess.Read , FileShare.Read))
+				Assert.Equal(2 , new SiteList(dir).GetList().Count);
 		}
 
 		[Fact]
@@ -84,6 +88,10 @@ namespace MagSiteMan.Tests
 			Assert.True(read.IsInitialized);
 			Assert.Equal("/srv/magsite" , read.MagSiteManDataRoot);
 			Assert.Equal("http://127.0.0.1:8080/MagSiteDist/MagSiteDist.asmx" , read.MagSiteDistHostURL);
+
+			// Another request reading the settings at the same time does not keep them from being read.
+			using(new FileStream(Path.Combine(dir , "DirectoryInformations.xml") , FileMode.Open , FileAccess.Read , FileShare.Read))
+				Assert.Equal("/srv/magsite" , new DeployDirectoryInformations(dir).MagSiteManDataRoot);
 		}
 	}
 
