@@ -3,7 +3,7 @@
 # behind nginx, both stopped when this script ends. An argument names another application folder.
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
-app=${1:-$root/001_MagSiteMan1/src}
+app=${1:-$root/MagSiteMan1}
 export MONO_IOMAP=all
 mkdir -p "$root/run"
 fastcgi-mono-server4 /applications=/:"$app",/MagSiteDist:"$root/stubs/MagSiteDist" /socket=tcp:127.0.0.1:9000 &

@@ -31,7 +31,7 @@ namespace MagSiteMan.Tests
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while(!File.Exists(Path.Combine(root , "MagSiteMan.slnx")))
 				root = Path.GetDirectoryName(root.TrimEnd('/'));
-			string src = Path.Combine(root , "001_MagSiteMan1" , "src");
+			string src = Path.Combine(root , "MagSiteMan1");
 			foreach(string page in Directory.GetFiles(src , "*.aspx"))
 				File.Copy(page , Path.Combine(App , Path.GetFileName(page)));
 			Util.RecursiveFileCopy(Path.Combine(src , "bin") , Path.Combine(App , "bin"));
