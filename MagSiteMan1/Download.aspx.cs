@@ -70,7 +70,7 @@ namespace MagSiteMan1
         private void Page_Load(object sender, System.EventArgs e)
         {
             if ( !IsPostBack ) {
-                LabelMyName.Text = "MagSiteMan1 Version 0.01 (Alpha-Test)";
+                LabelMyName.Text = MagSiteManLib.Version.FullName;
                 reCreateList();
             }
         }

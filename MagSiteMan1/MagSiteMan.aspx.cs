@@ -152,7 +152,7 @@ namespace MagSiteMan1 {
 			DeployDirectoryInformations dirInfo = new DeployDirectoryInformations();
 
 			if (!IsPostBack) {
-				LabelMyName.Text = "MagSiteMan1 Version 0.01 (Alpha-Test)";
+				LabelMyName.Text = MagSiteManLib.Version.FullName;
 				TextBoxMagSiteRoot.Text = dirInfo.MagSiteManDataRoot != null ? dirInfo.MagSiteManDataRoot : @"c:\MagSiteRoot";
 				TextBoxDistURL.Text = dirInfo.MagSiteDistHostURL != null ? dirInfo.MagSiteDistHostURL : "";
 
