@@ -47,7 +47,6 @@ namespace MagSiteMan1
         }
         private void reCreateList()
         {
-            MagSiteManLib.DeployDirectoryInformations deployInfo = new MagSiteManLib.DeployDirectoryInformations();
             localhost.MagSiteDist magSiteDist = getDistributionService();
             string newestVersion = magSiteDist.GetNewestVersion();
             string[] versionList = magSiteDist.GetVersionList();

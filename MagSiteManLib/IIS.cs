@@ -24,9 +24,9 @@ namespace MagSiteManLib
 		private static void invokeAppCreate(string serverName,DirectoryEntry entry)
 		{
 			if(isAppIsolatedIsBoolean(serverName)){
-				entry.Invoke("AppCreate",new object[] {(bool)false});
+				entry.Invoke("AppCreate",new object[] {false});
 			}else{
-				entry.Invoke("AppCreate",new object[] {(int)1});
+				entry.Invoke("AppCreate",new object[] {1});
 			}
 		}
 
