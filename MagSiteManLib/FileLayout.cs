@@ -7,10 +7,10 @@ namespace MagSiteManLib
 	/// </summary>
 	public class FileLayout
 	{
-		private const string masterImageRootDirecotoryName = "master";
-		private const string publicRootDirecotoryName = "public";
-		private const string privateRootDirecotoryName = "private";
-		private const string managementRootDirecotoryName = "management";
+		private const string masterImageRootDirectoryName = "master";
+		private const string publicRootDirectoryName = "public";
+		private const string privateRootDirectoryName = "private";
+		private const string managementRootDirectoryName = "management";
 
 		/// <summary>
 		/// Creates the folder only when missing and returns the combined path, so every getter
@@ -31,22 +31,22 @@ namespace MagSiteManLib
 
 		public static string GetPublicRoot(string deployRoot)
 		{
-			return forceToCreateDirectory(deployRoot , FileLayout.publicRootDirecotoryName);
+			return forceToCreateDirectory(deployRoot , FileLayout.publicRootDirectoryName);
 		}
 
 		public static string GetPrivateRoot(string deployRoot)
 		{
-			return forceToCreateDirectory(deployRoot , FileLayout.privateRootDirecotoryName);
+			return forceToCreateDirectory(deployRoot , FileLayout.privateRootDirectoryName);
 		}
 
 		public static string GetMasterRoot(string deployRoot)
 		{
-			return forceToCreateDirectory(deployRoot , FileLayout.masterImageRootDirecotoryName);
+			return forceToCreateDirectory(deployRoot , FileLayout.masterImageRootDirectoryName);
 		}
 		
-		public static string GetManagemanetRoot(string deployRoot)
+		public static string GetManagementRoot(string deployRoot)
 		{
-			return forceToCreateDirectory(deployRoot , FileLayout.managementRootDirecotoryName);
+			return forceToCreateDirectory(deployRoot , FileLayout.managementRootDirectoryName);
 		}
 
 		public static string GetPublicDirectory(string deployRoot , string siteID)
